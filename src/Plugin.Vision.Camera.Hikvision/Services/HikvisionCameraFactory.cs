@@ -27,9 +27,8 @@ namespace Plugin.Vision.Camera.Hikvision.Services
 
         public IReadOnlyList<CameraEnumInfo> EnumerateCameras()
         {
-            var result = new List<CameraEnumInfo>();
             _logger.Warn("海康SDK未安装，无法枚举相机");
-            return result;
+            return new List<CameraEnumInfo>();
         }
     }
 }
